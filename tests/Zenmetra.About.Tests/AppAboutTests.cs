@@ -26,10 +26,10 @@ public class AppAboutTests
 
     static AppAbout Full(Func<string> licenseState) => new()
     {
-        Product = "Chronus",
+        Product = "Clock",
         Description = "The time clock.",
-        ProductPage = "https://vendor.example/chronus/",
-        DocumentationUrl = "https://vendor.example/chronus/docs/",
+        ProductPage = "https://vendor.example/clock/",
+        DocumentationUrl = "https://vendor.example/clock/docs/",
         FirstYear = 2014,
         Assembly = Stamped("1.2.3+abc123"),
         LicenseState = licenseState,
@@ -61,7 +61,7 @@ public class AppAboutTests
     public void ToText_lists_every_set_row_in_order()
     {
         Assert.Equal(Lines(
-            "Chronus 1.2.3",
+            "Clock 1.2.3",
             "The time clock.",
             "",
             $"© 2014–{Now} {Copyright}",
@@ -69,8 +69,8 @@ public class AppAboutTests
             "          Sample Street 1, 12345 Sampletown, Germany",
             "Mail:     contact@vendor.example",
             "Website:  https://vendor.example",
-            "Product:  https://vendor.example/chronus/",
-            "Docs:     https://vendor.example/chronus/docs/",
+            "Product:  https://vendor.example/clock/",
+            "Docs:     https://vendor.example/clock/docs/",
             "License:  Licensed to Ann ✓",
             $"Build:    {ProcessBuildDay}",
             $"System:   {AppAbout.SystemInfo}",
@@ -83,9 +83,9 @@ public class AppAboutTests
     [Fact]
     public void ToText_leaves_out_unset_and_empty_rows()
     {
-        var minimal = new AppAbout { Product = "Chronus", FirstYear = 2014, Assembly = Stamped("1.2.3") };
+        var minimal = new AppAbout { Product = "Clock", FirstYear = 2014, Assembly = Stamped("1.2.3") };
         Assert.Equal(Lines(
-            "Chronus 1.2.3",
+            "Clock 1.2.3",
             "",
             $"© 2014–{Now} {Copyright}",
             "Vendor:   Jane Example, Example Software",
@@ -122,8 +122,8 @@ public class AppAboutTests
         Assert.Equal("1.2.3", json.GetProperty("version").GetString());
         Assert.Equal(ProcessBuildDay, json.GetProperty("buildDate").GetString());
         Assert.Equal("Licensed ✓", json.GetProperty("license").GetString());
-        Assert.Equal("https://vendor.example/chronus/", json.GetProperty("updateUrl").GetString());
-        Assert.Equal("mailto:contact@vendor.example?subject=Chronus%201.2.3", json.GetProperty("support").GetString());
+        Assert.Equal("https://vendor.example/clock/", json.GetProperty("updateUrl").GetString());
+        Assert.Equal("mailto:contact@vendor.example?subject=Clock%201.2.3", json.GetProperty("support").GetString());
         Assert.Equal(
             """{"name":"Jane Example","company":"Example Software","address":"Sample Street 1, 12345 Sampletown, Germany","email":"contact@vendor.example","website":"https://vendor.example","software":"https://vendor.example/software/","legalNotice":"https://vendor.example/impressum/","privacy":"https://vendor.example/datenschutz/"}""",
             json.GetProperty("vendor").GetRawText());
@@ -138,10 +138,10 @@ public class AppAboutTests
         var about = Full(() => "");
         Assert.Equal("https://vendor.example", about.Link("website"));
         Assert.Equal("https://vendor.example/software/", about.Link("software"));
-        Assert.Equal("https://vendor.example/chronus/", about.Link("product"));
-        Assert.Equal("https://vendor.example/chronus/", about.Link("update"));
-        Assert.Equal("https://vendor.example/chronus/docs/", about.Link("documentation"));
-        Assert.Equal("mailto:contact@vendor.example?subject=Chronus%201.2.3", about.Link("support"));
+        Assert.Equal("https://vendor.example/clock/", about.Link("product"));
+        Assert.Equal("https://vendor.example/clock/", about.Link("update"));
+        Assert.Equal("https://vendor.example/clock/docs/", about.Link("documentation"));
+        Assert.Equal("mailto:contact@vendor.example?subject=Clock%201.2.3", about.Link("support"));
         Assert.Equal("https://vendor.example/impressum/", about.Link("legal"));
         Assert.Equal("https://vendor.example/datenschutz/", about.Link("privacy"));
         Assert.Null(about.Link("imprint"));
@@ -156,8 +156,8 @@ public class AppAboutTests
     public void SupportMailto_escapes_product_version_and_topic()
     {
         var about = Full(() => "");
-        Assert.Equal("mailto:contact@vendor.example?subject=Chronus%201.2.3", about.SupportMailto());
-        Assert.Equal("mailto:contact@vendor.example?subject=Chronus%201.2.3%20%E2%80%93%20Bug%20%26%20crash",
+        Assert.Equal("mailto:contact@vendor.example?subject=Clock%201.2.3", about.SupportMailto());
+        Assert.Equal("mailto:contact@vendor.example?subject=Clock%201.2.3%20%E2%80%93%20Bug%20%26%20crash",
             about.SupportMailto("Bug & crash"));
     }
 }
