@@ -36,7 +36,17 @@ public class AppAboutTests
         ThirdParties = [new ThirdParty("PDFsharp", "MIT"), new ThirdParty("Qt", "LGPL-3.0", "https://qt.example/")],
     };
 
-    static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
+    // The rows between the description and the product page, fixed by the Vendor constants.
+    static readonly string[] VendorRows =
+    [
+        $"© 2014–{Now} {Copyright}",
+        "Vendor:   Jane Example, Example Software",
+        "          Sample Street 1, 12345 Sampletown, Germany",
+        "Mail:     contact@vendor.example",
+        "Website:  https://vendor.example",
+    ];
+
+    static string Lines(string[] lines) => string.Join(Environment.NewLine, lines);
 
     [Fact]
     public void Version_and_build_date_come_from_the_assembly()
@@ -60,15 +70,11 @@ public class AppAboutTests
     [Fact]
     public void ToText_lists_every_set_row_in_order()
     {
-        Assert.Equal(Lines(
+        Assert.Equal(Lines([
             "Clock 1.2.3",
             "The time clock.",
             "",
-            $"© 2014–{Now} {Copyright}",
-            "Vendor:   Jane Example, Example Software",
-            "          Sample Street 1, 12345 Sampletown, Germany",
-            "Mail:     contact@vendor.example",
-            "Website:  https://vendor.example",
+            .. VendorRows,
             "Product:  https://vendor.example/clock/",
             "Docs:     https://vendor.example/clock/docs/",
             "License:  Licensed to Ann ✓",
@@ -77,23 +83,19 @@ public class AppAboutTests
             "",
             "Third-party components:",
             "  PDFsharp – MIT",
-            "  Qt – LGPL-3.0"), Full(() => "Licensed to Ann ✓").ToText());
+            "  Qt – LGPL-3.0"]), Full(() => "Licensed to Ann ✓").ToText());
     }
 
     [Fact]
     public void ToText_leaves_out_unset_and_empty_rows()
     {
         var minimal = new AppAbout { Product = "Clock", FirstYear = 2014, Assembly = Stamped("1.2.3") };
-        Assert.Equal(Lines(
+        Assert.Equal(Lines([
             "Clock 1.2.3",
             "",
-            $"© 2014–{Now} {Copyright}",
-            "Vendor:   Jane Example, Example Software",
-            "          Sample Street 1, 12345 Sampletown, Germany",
-            "Mail:     contact@vendor.example",
-            "Website:  https://vendor.example",
+            .. VendorRows,
             $"Build:    {ProcessBuildDay}",
-            $"System:   {AppAbout.SystemInfo}"), minimal.ToText());
+            $"System:   {AppAbout.SystemInfo}"]), minimal.ToText());
         Assert.Equal(minimal.ToText(), (minimal with
         {
             Description = "", ProductPage = "", DocumentationUrl = "", LicenseState = () => "",
